@@ -179,11 +179,11 @@ namespace TorvoZo
 			leng = 0;
 			while (leng  <  at)
 			{
+				if (i+1 == pts.Length)
+					return pts[pts.Length-1];
 				seglen = Dist(pts[i], pts[i+1]);
 				leng = leng + seglen;
 				i++;
-				if (i+1 == pts.Length)
-					return pts[pts.Length-1];
 			}
 
 			if (leng == at) return pts[i];
