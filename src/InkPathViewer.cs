@@ -11,15 +11,6 @@ namespace TorvoZo
 	using System.Windows.Forms;
 	using Microsoft.Ink;
 
-	using InkPath = TorvoZo.InkPath;
-	using StrokeIT = TorvoZo.StrokeIT;
-	using Stroke2IT = TorvoZo.Stroke2IT;
-	using Mem = QualavoLib.Util.Mem;
-	using Matrix = QualavoLib.Maths.Matrix;
-	using Vector = QualavoLib.Maths.Vector;
-	using CharVectorPath = QualavoLib.Structures.CharVectorPath;
-	using CharVector = QualavoLib.Structures.CharVector;
-
 	internal class InkPathViewer
 	{		
 		private Ink renderInk;
