@@ -185,9 +185,15 @@ namespace TorvoZo
 		{	
 			System.IO.FileStream fs = new System.IO.FileStream(filename, System.IO.FileMode.Open);
 			System.IO.StreamReader sr = new System.IO.StreamReader(fs);
-			LoadFromStream(sr);
-			sr.Close();
-			fs.Close();
+			try
+			{
+				LoadFromStream(sr);
+			}
+			finally
+			{
+				sr.Close();
+				fs.Close();
+			}
 		}
 
 		public void LoadFromStream(System.IO.StreamReader s)

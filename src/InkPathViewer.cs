@@ -33,8 +33,8 @@ namespace TorvoZo
 		public Strokes Selected
 		{
 			get{
-				// The returned collection belongs to a fresh Ink object, not to CurInk.
-				Strokes s = new Ink().CreateStrokes();				
+				// The returned collection belongs to CurInk, which owns the selected strokes.
+				Strokes s = CurInk.CreateStrokes();				
 				for (int a = 0; a!=selectedStrokes.Length; a++)
 				{
 					s.Add(selectedStrokes[a]);
@@ -59,10 +59,10 @@ namespace TorvoZo
 		{
 			if (!CanPaste)
 				return;
+			Ink ci = InkAtTime(attime);
 			int oldCount = 0;
 			if (autoselect)
 				oldCount = Ink.Strokes.Count;
-			Ink ci = InkAtTime(attime);
 			Strokes ss = ci.ClipboardPaste();
 			for (int a = 0; a!=ss.Count; a++)
 			{
@@ -310,6 +310,7 @@ namespace TorvoZo
 				Pen p = new Pen (Color.Red,2);
 				p.DashStyle = System.Drawing.Drawing2D.DashStyle.DashDotDot;
 				g.DrawLine (p, from, to);
+				p.Dispose ();
 			}
 		}
 

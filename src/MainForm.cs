@@ -138,7 +138,11 @@ namespace TorvoZo
 			else
 				viewer.Render(g, Time);
 			if (drawn != null && drawn.Count > 1)
-				g.DrawLines(new Pen(penColour), (Point[])drawn.ToArray(typeof(Point)));
+			{
+				Pen p = new Pen(penColour);
+				g.DrawLines(p, (Point[])drawn.ToArray(typeof(Point)));
+				p.Dispose();
+			}
 		}
 
 		protected override void OnMouseDown(MouseEventArgs e)
@@ -269,16 +273,31 @@ namespace TorvoZo
 			if (d.ShowDialog(this) != DialogResult.OK)
 				return;
 			InkPath path;
-			if (IsBinary(d.FileName))
+			try
 			{
-				FileStream fs = new FileStream(d.FileName, FileMode.Open);
-				path = (InkPath)new BinaryFormatter().Deserialize(fs);
-				fs.Close();
+				if (IsBinary(d.FileName))
+				{
+					FileStream fs = new FileStream(d.FileName, FileMode.Open);
+					try
+					{
+						path = (InkPath)new BinaryFormatter().Deserialize(fs);
+					}
+					finally
+					{
+						fs.Close();
+					}
+				}
+				else
+				{
+					path = new InkPath();
+					path.LoadFromFile(d.FileName);
+				}
 			}
-			else
+			catch (Exception ex)
 			{
-				path = new InkPath();
-				path.LoadFromFile(d.FileName);
+				// A file that cannot be read leaves the drawing as it was.
+				MessageBox.Show(this, ex.Message, "Open");
+				return;
 			}
 			viewer.InkPath = path;
 			Invalidate();

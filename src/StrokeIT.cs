@@ -74,6 +74,7 @@ namespace TorvoZo
 			DrawingAttributes da = st.DrawingAttributes;
 			Colour = da.Color;
 			Width = da.Width;
+			this.Pressure = null;
 			for (int i = 0; i < st.PacketDescription.Length; i++)
 				if (st.PacketDescription[i] == PacketProperty.NormalPressure)
 				{

@@ -21,6 +21,7 @@ namespace TorvoZo
 			if (ans == null) return;
 			if (ans.StartTime == time) return;
 			Stroke st = GetStrokeAtTime(new Ink(), time);
+			if (st == null) return;
 			StrokeIT b = new StrokeIT();
 			b.FromStroke(st);
 			b.StartTime = time;

@@ -123,8 +123,12 @@ namespace TorvoZo
 			ink.SaveToFile(file);
 			InkPath loaded = new InkPath();
 			loaded.LoadFromFile(file);
-			File.Delete(file);
 			AssertSameDrawing(ink, loaded);
+			// A truncated file fails to load and leaves the file closed.
+			File.WriteAllText(file, "1\nTrue\n");
+			Assert.ThrowsAny<System.Exception>(() => loaded.LoadFromFile(file));
+			new FileStream(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Close();
+			File.Delete(file);
 		}
 
 		[Fact]

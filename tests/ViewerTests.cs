@@ -81,6 +81,11 @@ namespace TorvoZo
 			Assert.Equal(0, sp.GetStrokeAtTime(new Ink(), 10).GetPoint(1).Y);
 			sp.DeleteStrokeIT(sp.GetStrokeStartingAt(20));
 			Assert.Equal(500, sp.GetStrokeAtTime(new Ink(), 20).GetPoint(1).Y);
+			// After the path's end nothing is shown, so no key is made there.
+			sp.DoesEnd = true;
+			sp.EndTime = 40;
+			sp.CopyToThisTime(50);
+			Assert.Equal(2, sp.StrokesIT.Length);
 		}
 
 		[Fact]
