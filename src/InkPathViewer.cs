@@ -21,7 +21,7 @@ namespace TorvoZo
 		/// InkAtTime, so both lookup methods return null before then.
 		/// </summary>
 		private StrokeMapping[] strokeMapping;
-		private InkPath AInk;
+		private InkPath inkPath;
 		private Stroke[] selectedStrokes;
 		
 		public Stroke[] SelectedStrokes
@@ -166,16 +166,16 @@ namespace TorvoZo
 		public Ink InkAtTime (float time)
 		{
 			// rematch selected strokes
-			StrokePath[] spactive = new StrokePath[SelectedStrokes.Length];
+			StrokePath[] selectedPaths = new StrokePath[SelectedStrokes.Length];
 			for (int a= 0; a!=SelectedStrokes.Length; a++)
 			{
-				spactive[a] = StrokeToStrokePath (SelectedStrokes[a]);
+				selectedPaths[a] = StrokeToStrokePath (SelectedStrokes[a]);
 			}
-			strokeMapping = AInk.GetInkAtTime(CurInk, time);
+			strokeMapping = inkPath.GetInkAtTime(CurInk, time);
 			ClearSelected ();
-			for (int a = 0; a!=spactive.Length; a++)
+			for (int a = 0; a!=selectedPaths.Length; a++)
 			{
-				Stroke st = StrokePathToStroke(spactive[a]);
+				Stroke st = StrokePathToStroke(selectedPaths[a]);
 				AddStrokeToSelected (st);
 			}
 			return CurInk;
@@ -189,10 +189,10 @@ namespace TorvoZo
 		public InkPath InkPath
 		{
 			get{
-				return AInk;
+				return inkPath;
 			}
 			set{
-				AInk = value;
+				inkPath = value;
 			}
 		}
 		/*
@@ -205,11 +205,11 @@ namespace TorvoZo
 		public void AddStroke (Stroke st, float time, Stroke selected)
 		{
 			StrokePath sp = StrokeToStrokePath(selected);
-			AInk.AddStroke (st, time, sp);
+			inkPath.AddStroke (st, time, sp);
 		}
 		public void DeletePaths ()
 		{
-			AInk.DeletePaths ();
+			inkPath.DeletePaths ();
 			selectedStrokes = new Stroke[0];
 			strokeMapping = new StrokeMapping[0];
 		}
@@ -327,9 +327,9 @@ namespace TorvoZo
 			DrawingAttributes attrs = null;
 			Renderer r = new Renderer ();
 
-			for (int a=0;a!=AInk.Paths.Length; a++)
+			for (int a=0;a!=inkPath.Paths.Length; a++)
 			{
-				if (AInk.Paths[a].QuickStrokeAtTime (q, time))
+				if (inkPath.Paths[a].QuickStrokeAtTime (q, time))
 				{
 					// One scratch stroke is created on the first hit and reused for every later
 					// path.
@@ -360,7 +360,7 @@ namespace TorvoZo
 			renderInk = new Ink();
 			selectedStrokes = new Stroke[0];
 			strokeMapping = null;
-			AInk = path;
+			inkPath = path;
 			// The default quick-render quality is 60.
 			renderQuality = 60;
 		}
