@@ -27,22 +27,22 @@ namespace TorvoZo
 			Interp(from, to, t, ans);
 			return ans;
 		}
-		public static int GetValue(int[] ptr, float at)
+		public static int GetValue(int[] values, float at)
 		{
 			int index;
 
-			index = ptr.Length-1;
+			index = values.Length-1;
 			at = at * index;
 			index = (int)at;
 			at = at - index;
-			if (index == ptr.Length - 1)
-				return ptr[ptr.Length - 1];
+			if (index == values.Length - 1)
+				return values[values.Length - 1];
 			if (at == 0)
-				return ptr[index];
-			int pair = ptr[index];
-			int next = ptr[index+1];			
-			pair = Interp(pair, next, at);
-			return pair;
+				return values[index];
+			int value = values[index];
+			int next = values[index+1];			
+			value = Interp(value, next, at);
+			return value;
 		}
 		public static Point GetPoint(Point[] pts, float at)
 		{
@@ -56,10 +56,10 @@ namespace TorvoZo
 				return pts[pts.Length - 1];
 			if (at == 0)
 				return pts[index];
-			Point pair = pts[index];
+			Point point = pts[index];
 			Point next = pts[index+1];			
-			pair = Interp(pair, next, at);
-			return pair;
+			point = Interp(point, next, at);
+			return point;
 		}
 		public static float GetFIndex(int[] ar, int i)
 		{

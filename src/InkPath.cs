@@ -22,20 +22,20 @@ namespace TorvoZo
 			float candidate = 0;
 			bool decided;
 			decided = false;
-			float ansd = 0;
+			float pathTime = 0;
 			foreach (StrokePath sp in Paths)
 			{
-				if (sp.PrevTimeEvent(from, ref ansd))
+				if (sp.PrevTimeEvent(from, ref pathTime))
 				{
 					if (!decided)
 					{
-						candidate = ansd;
+						candidate = pathTime;
 						decided = true;
 					}
 					else
 					{
-						if (ansd > candidate)
-							candidate = ansd;
+						if (pathTime > candidate)
+							candidate = pathTime;
 					}
 				}
 			}
@@ -49,20 +49,20 @@ namespace TorvoZo
 			float candidate = 0;
 			bool decided;
 			decided = false;
-			float ansd = 0;
+			float pathTime = 0;
 			foreach (StrokePath sp in Paths)
 			{
-				if (sp.NextTimeEvent(from, ref ansd))
+				if (sp.NextTimeEvent(from, ref pathTime))
 				{
 					if (!decided)
 					{
-						candidate = ansd;
+						candidate = pathTime;
 						decided = true;
 					}
 					else
 					{
-						if (ansd < candidate)
-							candidate = ansd;
+						if (pathTime < candidate)
+							candidate = pathTime;
 					}
 				}
 			}
