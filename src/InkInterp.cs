@@ -39,10 +39,7 @@ namespace TorvoZo
 				return values[values.Length - 1];
 			if (at == 0)
 				return values[index];
-			int value = values[index];
-			int next = values[index+1];			
-			value = Interp(value, next, at);
-			return value;
+			return Interp(values[index], values[index+1], at);
 		}
 		public static Point GetPoint(Point[] pts, float at)
 		{
@@ -56,18 +53,15 @@ namespace TorvoZo
 				return pts[pts.Length - 1];
 			if (at == 0)
 				return pts[index];
-			Point point = pts[index];
-			Point next = pts[index+1];			
-			point = Interp(point, next, at);
-			return point;
+			return Interp(pts[index], pts[index+1], at);
 		}
 		public static float GetFIndex(int[] ar, int i)
 		{
-			return ((float)i)/((float)(ar.Length-1));
+			return (float)i/(ar.Length-1);
 		}
 		public static float GetFIndex(Point[] ar, int i)
 		{
-			return ((float)i)/((float)(ar.Length-1));
+			return (float)i/(ar.Length-1);
 		}
 		public static void Interp(Point[] from, Point[] to, float t, Point[] ans)
 		{

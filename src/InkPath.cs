@@ -141,14 +141,14 @@ namespace TorvoZo
 			for (int p = 0; p != Paths.Length; p++)
 			{
 				StrokePath sp = Paths[p];
-				pre = "P" + p + "";
+				pre = "P" + p;
 				s.AddValue(pre + "DoesEnd", sp.DoesEnd);
 				s.AddValue(pre + "EndTime", sp.EndTime);
 				s.AddValue(pre + "NumStrokes", sp.StrokesIT.Length);
 				for (int i = 0; i != sp.StrokesIT.Length; i++)
 				{
 					StrokeIT st = sp.StrokesIT[i];
-					pre = "P" + p + "S" + i + "";
+					pre = "P" + p + "S" + i;
 					s.AddValue(pre + "Colour", st.Colour.ToArgb());
 					s.AddValue(pre + "Width", st.Width);
 					s.AddValue(pre + "StartTime", st.StartTime);
@@ -165,7 +165,7 @@ namespace TorvoZo
 						s.AddValue(pre + "NumPressures", st.Pressure.Length);
 						for (int k = 0; k != st.Pressure.Length; k++)
 						{
-							s.AddValue(pre + "PR" + k + "", st.Pressure[k]);
+							s.AddValue(pre + "PR" + k, st.Pressure[k]);
 						}
 					}
 				}
@@ -215,19 +215,16 @@ namespace TorvoZo
 					st.Colour = System.Drawing.Color.FromArgb(int.Parse(s.ReadLine()));
 					st.Width = (float)double.Parse(s.ReadLine());
 					st.StartTime = (float)double.Parse(s.ReadLine());
-					st.Points = new Point[(int.Parse(s.ReadLine()))];
+					st.Points = new Point[int.Parse(s.ReadLine())];
 					for (int k = 0; k != st.Points.Length; k++)
 					{
-						int a, b;
-						a = int.Parse(s.ReadLine());
-						b = int.Parse(s.ReadLine());
-						st.Points[k].X = a;
-						st.Points[k].Y = b;
+						st.Points[k].X = int.Parse(s.ReadLine());
+						st.Points[k].Y = int.Parse(s.ReadLine());
 					}
 					st.Pressure = null;
 					if (bool.Parse(s.ReadLine()))
 					{
-						st.Pressure = new int[(int.Parse(s.ReadLine()))];
+						st.Pressure = new int[int.Parse(s.ReadLine())];
 						for (int k = 0; k != st.Pressure.Length; k++)
 						{
 							st.Pressure[k] = int.Parse(s.ReadLine());
@@ -246,35 +243,32 @@ namespace TorvoZo
 			{				
 				Paths[p] = new StrokePath();
 				StrokePath sp = Paths[p];
-				pre = "P" + p + "";				
+				pre = "P" + p;				
 				sp.DoesEnd = s.GetBoolean(pre+"DoesEnd");
 				sp.EndTime = (float)s.GetDouble(pre+"EndTime");
-				sp.StrokesIT = new StrokeIT[(s.GetInt32(pre+"NumStrokes"))];
+				sp.StrokesIT = new StrokeIT[s.GetInt32(pre+"NumStrokes")];
 				for (int i = 0; i != sp.StrokesIT.Length; i++)
 				{
 					sp.StrokesIT[i] = new StrokeIT();
 					StrokeIT st = sp.StrokesIT[i];
 					st.Path = sp;
-					pre = "P" + p + "S" + i + "";									
+					pre = "P" + p + "S" + i;									
 					st.Colour = Color.FromArgb(s.GetInt32(pre+ "Colour"));
 					st.Width = (float)s.GetDouble(pre+"Width");
 					st.StartTime = (float)s.GetDouble(pre+"StartTime");
 					st.Points = new Point[s.GetInt32(pre+"NumPoints")];
 					for (int k = 0; k != st.Points.Length; k++)
 					{
-						int a, b;
-						a = s.GetInt32(pre+"P"+k+"X");
-						b = s.GetInt32(pre+"P"+k+"Y");
-						st.Points[k].X = a;
-						st.Points[k].Y = b;
+						st.Points[k].X = s.GetInt32(pre+"P"+k+"X");
+						st.Points[k].Y = s.GetInt32(pre+"P"+k+"Y");
 					}
 					st.Pressure = null;
 					if (s.GetBoolean(pre+"HasPressure"))
 					{
-						st.Pressure = new int[(s.GetInt32(pre+"NumPressures"))];
+						st.Pressure = new int[s.GetInt32(pre+"NumPressures")];
 						for (int k = 0; k != st.Pressure.Length; k++)
 						{
-							st.Pressure[k] = (s.GetInt32(pre+"PR"+k+""));
+							st.Pressure[k] = s.GetInt32(pre+"PR"+k);
 						}
 					}
 				}

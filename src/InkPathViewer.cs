@@ -224,7 +224,7 @@ namespace TorvoZo
 			if (sp == null)
 				return null;
 			// The start time of prev's stroke at or before time is the key for finding a sibling.
-			StrokeIT s = sp.GetAtOrPrevStroke ((float)time);
+			StrokeIT s = sp.GetAtOrPrevStroke (time);
 			float start = s.StartTime;			
 			bool had = false;
 			// The loop runs over twice the stroke count to walk the strokes as a ring: it first
@@ -265,8 +265,7 @@ namespace TorvoZo
 		public void LassoQuickRender (Graphics g, Point from, Point to)
 		{
 			Renderer r = new Renderer ();			
-			Ink i = CurInk;
-			foreach (Stroke s in i.Strokes)
+			foreach (Stroke s in CurInk.Strokes)
 			{
 				if (IsSelected (s))
 				{

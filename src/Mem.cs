@@ -13,8 +13,7 @@ namespace TorvoZo
 			object[] intArgs = new object[1];
 			intArgs[0] = length;
 
-			object[] ar = (object[])Activator.CreateInstance(likeme.GetType(), intArgs);
-			return ar;
+			return (object[])Activator.CreateInstance(likeme.GetType(), intArgs);
 		}
 
 		public static bool Includes(object[] ar, object ob)

@@ -64,7 +64,6 @@ namespace TorvoZo
 			pts = new Point[Points.Length];
 			InkInterp.LengthwiseResample(Points, pts);
 			Points = pts;
-			return;
 		}
 
 		public void FromStroke(Stroke st)

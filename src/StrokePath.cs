@@ -135,8 +135,7 @@ namespace TorvoZo
 		{
 			StrokeIT st = GetStrokeStartingAt(time);
 			if (st != null) return st;
-			st = GetPrevStroke(time);
-			return st;
+			return GetPrevStroke(time);
 		}
 
 		public Stroke GetStrokeAtTime(Ink ink, float time)
